@@ -13,7 +13,7 @@ namespace VWC
         static DBUserGroup dbUserGroup = new DBUserGroup();
         public static DBWallConfig dbWallConfig = new DBWallConfig();
         public static DBScreenAddr dbScreenAddr = new DBScreenAddr();
-        static DBHostConfig dbHostConfig = new DBHostConfig();
+        static INIHostConfig dbHostConfig = new INIHostConfig();
         static INIHostConfig hostConfig = new INIHostConfig();
         public static INIHelper iniHelper = new INIHelper("Config.ini");
         public static LanguageHelper languageHelper = new LanguageHelper("lang\\");

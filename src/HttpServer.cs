@@ -1137,7 +1137,7 @@ namespace VWC
                                             h_ccd = this.si.COMsSend(bodyInfo.getVal("cmmand")
                                             , siCOMWallGroupName
                                             , siCOMWallName
-                                            , address);
+                                            , address, 0);
                                         }
                                         
                                     }

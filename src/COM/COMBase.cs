@@ -16,7 +16,7 @@ namespace VWC.COM
         public string portName;
         public int portBaudRate;
 
-        protected object info;
+        protected dynamic info;
         /// <summary>
         /// 电视机发送帧头
         /// </summary>

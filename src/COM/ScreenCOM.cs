@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO.Ports;
 using VWC.DB;
-using VWC.PJ.Screen;
-using VWC.PJ;
-using VWC.Win.UserControls;
 using System.Windows;
 
 namespace VWC.COM

@@ -1,0 +1,6 @@
+namespace VWC
+{
+    public interface IUser
+    {
+    }
+}

@@ -126,7 +126,7 @@ namespace VWC.COM
             if (string.IsNullOrEmpty(screen))
             {
                 // 组合atrrs
-                string[] atrs = addrHelper.getAddr("11", int.Parse(info["X"]).ToString("X") + int.Parse(info["Y"]).ToString("X"));
+                string[] atrs = addrHelper.getAddr("11", int.Parse(info["Y"]).ToString("X") + int.Parse(info["X"]).ToString("X"));
                 if (forceAll)
                 {
                     // When forceAll is set, one broadcast command goes to the range "11" to "FF"

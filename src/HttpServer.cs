@@ -522,6 +522,7 @@ namespace VWC
                                     {
                                         DBHelper.dbWallConfig.AddGroup(bodyInfo.getVal("wallname"), bodyInfo.getVal("walls"));
                                         code = HttpStatusCode.OK;
+                                        this.si.initScreenCOMs(getProtocol());
                                         msg = DBHelper.dbWallConfig.GetGroupList();
                                     }
                                     else

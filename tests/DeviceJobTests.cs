@@ -33,6 +33,16 @@ public class DeviceJobTests
         }
     }
 
+    /// <summary>
+    /// A time a few seconds ahead, off second 59: "each second" matches the due second and the
+    /// next, and a minute has no second 60.
+    /// </summary>
+    static DateTime Due(DateTime from)
+    {
+        DateTime due = from.AddSeconds(3);
+        return due.Second == 59 ? due.AddSeconds(1) : due;
+    }
+
     string WaitForPlan(string cmd, params string[] pairs)
     {
         var body = new System.Collections.Generic.List<string> { "cmd", cmd };
@@ -60,7 +70,7 @@ public class DeviceJobTests
             Assert.Contains("已经存在", browser.Json("cmd", "adddoitStart", "code", "P7")["msg"]);
 
             browser.Post("cmd", "screencomcmd", "cmmand", "W,SOURCE_Wall,01");
-            DateTime due = DateTime.Now.AddSeconds(3);
+            DateTime due = Due(DateTime.Now);
             browser.Post("cmd", "adddoitwithtimer", "type", "2", "name", "P7-seven", "time", due.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             browser.Post("cmd", "doittimer", "state", "1");
             try
@@ -85,7 +95,7 @@ public class DeviceJobTests
         {
             Assert.Equal("1", browser.Json("cmd", "doittimer", "state", "1")["msg"]);
             Assert.Equal("1", browser.Json("cmd", "doittimer")["msg"]);
-            DateTime on = DateTime.Now.AddSeconds(3), off = on.AddSeconds(3);
+            DateTime on = Due(DateTime.Now), off = Due(on);
             browser.Post("cmd", "adddoitwithtimer", "type", "0", "name", "开机", "time", on.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             browser.Post("cmd", "adddoitwithtimer", "type", "1", "name", "关机", "time", off.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             try

@@ -28,7 +28,7 @@ public class PageTests
         browser.Login();
         foreach (dynamic item in browser.Json("cmd", "menulist")["Data"])
             Assert.Contains("forms(\"", browser.Send("GET", "pages/" + item["Url"], null));
-        Assert.Contains("menulist", browser.Send("GET", "pages/test.html", null));
+        Assert.Contains("menu()", browser.Send("GET", "pages/test.html", null));
     }
 
     [Fact]

@@ -71,3 +71,12 @@ if (!window.loginPage) {
     // 切换页面时暂停空闲计时，下一个页面的 idel 重新开始计时
     window.addEventListener('pagehide', function () { navigator.sendBeacon('/', 'cmd=idelpause'); });
 }
+
+// 登录后的首页：标题、本用户组的菜单、退出
+function menu() {
+    document.write('<h3 id="title"></h3><ul id="menu"></ul><button onclick="post({ cmd: \'logout\' }, function () { location = \'/\'; })"><%=退出></button>');
+    post({ cmd: 'title' }, function (r) { document.getElementById('title').textContent = r.msg; });
+    post({ cmd: 'menulist' }, function (r) {
+        r.Data.forEach(function (m) { document.getElementById('menu').innerHTML += '<li><a href="' + m.Url + '">' + m.Name + '</a></li>'; });
+    });
+}

@@ -29,7 +29,18 @@ namespace VWC
             {
                 doItWithTimer.Run();
             }
-            new Thread(hs.Start) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    hs.Start(null);
+                }
+                catch (Exception err)
+                {
+                    // 端口被占用，或者关闭窗口时停止了服务
+                    Console.WriteLine("HttpServer: {0}", err.Message);
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private void hs_OnTimerStateChanged(object sender, EventArgs e)

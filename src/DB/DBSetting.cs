@@ -28,7 +28,6 @@ namespace VWC.DB
 
         public override void OnCreateDB()
         {
-            base.OnCreateDB();
             Edit("7", "settinglist", "Screen");
             Edit("11", "key3", "0");
             Edit("system", "doittimerstate", "0");

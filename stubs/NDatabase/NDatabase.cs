@@ -1,6 +1,7 @@
 // Stand-in for the NDatabase object database (not served by any registry here): only the members
 // VWC calls. A file holds the public read-write properties of each stored object as JSON; it is
-// read when opened and written when the IOdb is disposed. One open at a time per file.
+// read when opened and, after a Store or Delete (or when new), written when the IOdb is disposed.
+// One open at a time per file.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,13 +48,15 @@ namespace NDatabase
         readonly string path;
         readonly object fileLock;
         long nextId = 1;
+        bool changed;
         internal readonly List<KeyValuePair<long, object>> objects = new List<KeyValuePair<long, object>>();
 
         public Odb(string path, object fileLock)
         {
             this.path = path;
             this.fileLock = fileLock;
-            if (!File.Exists(path))
+            changed = !File.Exists(path);
+            if (changed)
                 return;
             var data = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(File.ReadAllText(path));
             nextId = Convert.ToInt64(data["next"]);
@@ -98,6 +101,7 @@ namespace NDatabase
 
         public OID Store<T>(T plainObject)
         {
+            changed = true;
             OID id = GetObjectId(plainObject);
             if (id != null)
                 return id;
@@ -107,6 +111,7 @@ namespace NDatabase
 
         public void Delete<T>(T plainObject)
         {
+            changed = true;
             objects.RemoveAll(o => ReferenceEquals(o.Value, plainObject));
         }
 
@@ -122,6 +127,8 @@ namespace NDatabase
         {
             try
             {
+                if (!changed)
+                    return;
                 var list = objects.Select(o => new Dictionary<string, object>
                 {
                     { "id", o.Key },

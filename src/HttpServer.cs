@@ -160,11 +160,11 @@ namespace VWC
             timerIdle.Interval = 6000;
 
             wd.si = this.si;
+            timerCheckBooting.Elapsed += new ElapsedEventHandler(timerCheckBooting_Elapsed);
+            timerCheckBooting.Interval = 3000;
             if (haveReadBackStatus && watchDogRun)
             {
                 wd.Run();
-                timerCheckBooting.Elapsed += new ElapsedEventHandler(timerCheckBooting_Elapsed);
-                timerCheckBooting.Interval = 3000;
                 timerCheckBooting.Start();
             }
 

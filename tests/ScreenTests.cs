@@ -37,6 +37,9 @@ public class ScreenTests
             browser.Cookie("selectType", "1");
             Assert.Equal("ok", browser.Json("cmd", "register", "sn", "FB0211132104AE")["state"]);
             Assert.True(wall.Device.Saw("FB-02-11-13-21-04-AE"));
+            browser.Cookie("selectType", "99");
+            Assert.Equal("ok", browser.Json("cmd", "register", "sn", "FB0211132106AE")["state"]);
+            Assert.True(wall.Device.Saw("FB-02-11-13-21-06-AE"));
         }
     }
 
@@ -142,13 +145,17 @@ public class ScreenTests
             ReadBack("1");
             try
             {
-                Send("99", "cmmand", "N,POWER,01");
-                for (int i = 0; i < 50 && browser.Json("cmd", "bootStatus")["msg"] != "True"; i++)
-                    Thread.Sleep(200);
-                Assert.Equal("True", browser.Json("cmd", "bootStatus")["msg"]);
-                Thread.Sleep(3500);
-                Assert.Equal("boot", browser.Json("cmd", "idel")["msg"]);
-                Assert.Equal("ack", browser.Json("cmd", "idel")["msg"]);
+                for (int round = 0; round < 2; round++)
+                {
+                    Send("99", "cmmand", "N,POWER,01");
+                    for (int i = 0; i < 50 && browser.Json("cmd", "bootStatus")["msg"] != "True"; i++)
+                        Thread.Sleep(200);
+                    Assert.Equal("True", browser.Json("cmd", "bootStatus")["msg"]);
+                    Thread.Sleep(3500);
+                    Assert.Equal("boot", browser.Json("cmd", "idel")["msg"]);
+                    Assert.Equal("ack", browser.Json("cmd", "idel")["msg"]);
+                    Send("99", "cmmand", "N,POWER,00");
+                }
                 browser.Post("cmd", "idelpause");
             }
             finally

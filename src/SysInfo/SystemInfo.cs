@@ -418,9 +418,7 @@ namespace VWC.SysInfo
 							foreach (string vgn in GroupInfo[kgn])
 							{
 								com = findSCOM(vgn);
-								// In this all-groups case the text command is sent through Send,
-								// not the bytes in bs.
-								if (com != null && !com.Send(cmd,(string)null, true))
+								if (com != null && !com.SendBytes(bs))
 								{
 									msg = com.msg;
 									return false;

@@ -70,8 +70,11 @@ public class DeviceJobTests
             Assert.Contains("已经存在", browser.Json("cmd", "adddoitStart", "code", "P7")["msg"]);
 
             browser.Post("cmd", "screencomcmd", "cmmand", "W,SOURCE_Wall,01");
-            DateTime due = Due(DateTime.Now);
+            DateTime due = Due(DateTime.Now), off = Due(due);
             browser.Post("cmd", "adddoitwithtimer", "type", "2", "name", "P7-seven", "time", due.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+            // Power on runs with the plan; power off falls due while the plan is still replaying.
+            browser.Post("cmd", "adddoitwithtimer", "type", "0", "name", "开机", "time", due.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+            browser.Post("cmd", "adddoitwithtimer", "type", "1", "name", "关机", "time", off.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             browser.Post("cmd", "doittimer", "state", "1");
             try
             {
@@ -79,11 +82,16 @@ public class DeviceJobTests
                 Assert.True(wall.Device.Saw("FB-03-12-12-21-07-AE", 5));
                 Assert.True(wall.Device.Saw("FB-03-12-12-68-00-AE", 5));
                 Assert.DoesNotContain("FB-03-11-11-20-", wall.Device.Log);
+                Assert.True(wall.Device.Saw("FB-03-11-FF-20-00-AE", 15));
+                Assert.Single(wall.Device.Log.Split('\n'), line => line == "FB-03-11-11-21-07-AE");
+                Assert.Single(wall.Device.Log.Split('\n'), line => line == "FB-03-11-FF-20-01-AE");
             }
             finally
             {
                 browser.Post("cmd", "doittimer", "state", "0");
                 browser.Post("cmd", "deldoitwithtimer", "name", "P7-seven", "time", due.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+                browser.Post("cmd", "deldoitwithtimer", "name", "开机", "time", due.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+                browser.Post("cmd", "deldoitwithtimer", "name", "关机", "time", off.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             }
         }
     }
@@ -96,7 +104,9 @@ public class DeviceJobTests
             Assert.Equal("1", browser.Json("cmd", "doittimer", "state", "1")["msg"]);
             Assert.Equal("1", browser.Json("cmd", "doittimer")["msg"]);
             DateTime on = Due(DateTime.Now), off = Due(on);
-            browser.Post("cmd", "adddoitwithtimer", "type", "0", "name", "开机", "time", on.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+            // Power on daily, from a day back: only the time of day counts.
+            string onTime = on.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss");
+            browser.Post("cmd", "adddoitwithtimer", "type", "0", "name", "开机", "time", onTime, "loop", "4");
             browser.Post("cmd", "adddoitwithtimer", "type", "1", "name", "关机", "time", off.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             try
             {
@@ -106,7 +116,7 @@ public class DeviceJobTests
                 Assert.True(log.IndexOf("FB-03-11-FF-20-00-AE") > log.IndexOf("FB-03-11-FF-20-01-AE"));
 
                 browser.Post("cmd", "doittimer", "state", "0");
-                browser.Post("cmd", "editdoitwithtimer", "type", "0", "name", "开机", "time", on.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+                browser.Post("cmd", "editdoitwithtimer", "type", "0", "name", "开机", "time", onTime, "loop", "4");
                 int frames = wall.Device.Log.Length;
                 Thread.Sleep(2500);
                 Assert.Equal(frames, wall.Device.Log.Length);
@@ -114,7 +124,7 @@ public class DeviceJobTests
             finally
             {
                 browser.Post("cmd", "doittimer", "state", "0");
-                browser.Post("cmd", "deldoitwithtimer", "name", "开机", "time", on.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
+                browser.Post("cmd", "deldoitwithtimer", "name", "开机", "time", onTime, "loop", "4");
                 browser.Post("cmd", "deldoitwithtimer", "name", "关机", "time", off.ToString("yyyy-MM-dd HH:mm:ss"), "loop", "1");
             }
         }

@@ -92,6 +92,9 @@ public class ScreenTests
             Assert.Equal("ok", ack["state"]);
             Assert.Equal("{\"leftPercent\":\"46\",\"topPercent\":\"0\",\"widthPercent\":\"54\",\"heightPercent\":\"100\"}", ack["msg"]);
         }
+        // Left, top and width go unanswered; the height read that follows does not hide that.
+        using (var mute = new Wall("wallPipMute", "1x1", "--wall 1x1 --mute 65,66,67"))
+            Assert.Equal("ng", browser.Json("cmd", "dragInit")["state"]);
     }
 
     [Fact]
@@ -140,27 +143,34 @@ public class ScreenTests
     [Fact]
     public void WatchdogReportsBootAfterPowerOnWithReadBack()
     {
-        using (var wall = new Wall("wallBoot", "1x1"))
+        using (var mute = new Wall("wallDogMute", "1x1", "--matrix"))
         {
+            // A poll that finds no answer is stopped; switching read-back on again polls anew.
             ReadBack("1");
-            try
+            ReadBack("0");
+            Thread.Sleep(7000);
+            using (var wall = new Wall("wallBoot", "1x1"))
             {
-                for (int round = 0; round < 2; round++)
+                ReadBack("1");
+                try
                 {
-                    Send("99", "cmmand", "N,POWER,01");
-                    for (int i = 0; i < 50 && browser.Json("cmd", "bootStatus")["msg"] != "True"; i++)
-                        Thread.Sleep(200);
-                    Assert.Equal("True", browser.Json("cmd", "bootStatus")["msg"]);
-                    Thread.Sleep(3500);
-                    Assert.Equal("boot", browser.Json("cmd", "idel")["msg"]);
-                    Assert.Equal("ack", browser.Json("cmd", "idel")["msg"]);
-                    Send("99", "cmmand", "N,POWER,00");
+                    for (int round = 0; round < 2; round++)
+                    {
+                        Send("99", "cmmand", "N,POWER,01");
+                        for (int i = 0; i < 50 && browser.Json("cmd", "bootStatus")["msg"] != "True"; i++)
+                            Thread.Sleep(200);
+                        Assert.Equal("True", browser.Json("cmd", "bootStatus")["msg"]);
+                        Thread.Sleep(3500);
+                        Assert.Equal("boot", browser.Json("cmd", "idel")["msg"]);
+                        Assert.Equal("ack", browser.Json("cmd", "idel")["msg"]);
+                        Send("99", "cmmand", "N,POWER,00");
+                    }
+                    browser.Post("cmd", "idelpause");
                 }
-                browser.Post("cmd", "idelpause");
-            }
-            finally
-            {
-                ReadBack("0");
+                finally
+                {
+                    ReadBack("0");
+                }
             }
         }
     }
@@ -187,6 +197,8 @@ public class ScreenTests
                     last = browser.Json("cmd", "screenaddrnext", "wallname", "wallAddr")["msg"];
                 Assert.Equal("23", last);
                 browser.Post("cmd", "screenaddrstop", "wallname", "wallAddr");
+                using (new Wall("wallAddrMute", "1x1", "--matrix"))
+                    Assert.Equal("ng", browser.Json("cmd", "screenaddrstart", "wallname", "wallAddrMute")["state"]);
             }
             finally
             {

@@ -64,7 +64,9 @@ namespace VWC.COM
                     }
                 }
             }
-            // If no screen answered, the list is empty and this indexing throws.
+            // If no screen answered, the list is empty: msg keeps the no-reply message of the query.
+            if (!checkCount(index))
+                return false;
             msg = canUsedAddr[index];
             return Send(SHOWINFO, null, wallName, canUsedAddr[index],1);
         }

@@ -228,6 +228,7 @@ namespace VWC.COM
             {
                 if (one.Equals(start))
                 {
+                    tmp.Clear(); //帧头之前的残余数据丢弃
                     tmp.Add(one);
                 }
                 else if (one.Equals(end))

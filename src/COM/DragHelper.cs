@@ -131,10 +131,9 @@ namespace VWC.COM
                         screenHelper.getWidthR(iTargetLeft, iTargetWidth, ref iw);
                         double ih = 0;
                         screenHelper.getHeightR(iTargetTop, iTargetHeight, ref ih);
-                        // The returned value comes from the second send of the pair.
                         sendok = Send(wallName, SETWIDTH + VWC.Common.Converter.getInt(iw).ToString("X"));
                         System.Threading.Thread.Sleep(SLEEP);
-                        sendok = Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(ih).ToString("X"));
+                        sendok &= Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(ih).ToString("X"));
                     }
                     break;
                 case "drag":
@@ -146,7 +145,7 @@ namespace VWC.COM
                         screenHelper.getTopR(iTargetHeight, iTargetTop, ref iy);
                         sendok = Send(wallName, SETLEFT + VWC.Common.Converter.getInt(ix).ToString("X"));
                         System.Threading.Thread.Sleep(SLEEP);
-                        sendok = Send(wallName, SETTOP + VWC.Common.Converter.getInt(iy).ToString("X"));
+                        sendok &= Send(wallName, SETTOP + VWC.Common.Converter.getInt(iy).ToString("X"));
                     }
                     break;
                 default:
@@ -264,7 +263,7 @@ namespace VWC.COM
                     System.Threading.Thread.Sleep(SLEEP);
                     // Refreshes PIPWidth only. The result is not checked.
                     GetPIPWidth(wallName);
-                    sendok = Send(wallName, SETLEFT + VWC.Common.Converter.getInt(sLeft).ToString("X"));
+                    sendok &= Send(wallName, SETLEFT + VWC.Common.Converter.getInt(sLeft).ToString("X"));
                     System.Console.WriteLine(" DragIt l {0} -> {1}", RelaLeft, sLeft);
                     System.Console.WriteLine(" DragIt l {0} -> {1}", L, TargetLeft);
                 }
@@ -278,7 +277,7 @@ namespace VWC.COM
                     System.Console.WriteLine(" DragIt l {0} -> {1}", L, TargetLeft);
 
                     System.Threading.Thread.Sleep(SLEEP);
-                    sendok = Send(wallName, SETWIDTH + VWC.Common.Converter.getInt(sWidth).ToString("X"));
+                    sendok &= Send(wallName, SETWIDTH + VWC.Common.Converter.getInt(sWidth).ToString("X"));
                     System.Console.WriteLine(" DragIt w {0} -> {1}", RelaWidth, sWidth);
                     System.Console.WriteLine(" DragIt w {0} -> {1}", W, TargetWidth);
 
@@ -290,9 +289,9 @@ namespace VWC.COM
                     double ResultHeight = 0;
                     screenHelper.getHeightR(T, TargetHeight, ref ResultHeight);
                     System.Threading.Thread.Sleep(SLEEP);
-                    sendok = Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(ResultHeight).ToString("X"));
+                    sendok &= Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(ResultHeight).ToString("X"));
                     System.Threading.Thread.Sleep(SLEEP);
-                    sendok = Send(wallName, SETTOP + VWC.Common.Converter.getInt(sTop).ToString("X"));
+                    sendok &= Send(wallName, SETTOP + VWC.Common.Converter.getInt(sTop).ToString("X"));
    
                 }
                 else
@@ -300,9 +299,9 @@ namespace VWC.COM
                     double ResultTop = 0;
                     screenHelper.getTopR(H, TargetTop, ref ResultTop);
                     System.Threading.Thread.Sleep(SLEEP);
-                    sendok = Send(wallName, SETTOP + VWC.Common.Converter.getInt(ResultTop).ToString("X"));
+                    sendok &= Send(wallName, SETTOP + VWC.Common.Converter.getInt(ResultTop).ToString("X"));
                     System.Threading.Thread.Sleep(SLEEP);
-                    sendok = Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(sHeight).ToString("X"));
+                    sendok &= Send(wallName, SETHEIGHT + VWC.Common.Converter.getInt(sHeight).ToString("X"));
                 }
     
                 System.Console.WriteLine();
@@ -440,8 +439,7 @@ namespace VWC.COM
                 System.Threading.Thread.Sleep(SLEEP);
                 sendok = GetPIPTop(wallName);
             }
-            // Evaluated even when an earlier step failed.
-            if (PIPTop == 100)
+            if (sendok && PIPTop == 100)
             {
                 System.Threading.Thread.Sleep(SLEEP);
                 sendok = Send(wallName, SETTOP + 0.ToString("X"));
@@ -457,7 +455,7 @@ namespace VWC.COM
                     sendok = Send(wallName, SETTOP + PIPTop.ToString("X"));
                 }
             }
-            else
+            else if (sendok)
             {
                 System.Threading.Thread.Sleep(SLEEP);
                 sendok = GetPIPHeight(wallName);

@@ -41,7 +41,8 @@ namespace VWC.COM
         }
         public void Run(string code)
         {
-
+            msg = "";
+            sstatus = SaveStatus.RUNNING;
             _SaveThread = new Thread(new ParameterizedThreadStart(RunThread));
             _SaveThread.Start(code);
         }

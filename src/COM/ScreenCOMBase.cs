@@ -27,11 +27,11 @@ namespace VWC.COM {
         public string msg;
 
         /// <summary>
-        /// Holds a dictionary-like record; ScreenID, XNumber and YNumber read it, so they fail when
-        /// the string-pair constructor left it unset.
+        /// Holds a dictionary-like record; XNumber and YNumber read it, so they fail when the
+        /// string-pair constructor left it unset, and ScreenID is then null.
         /// </summary>
         protected dynamic info;
-        public string ScreenID { get { return info["WallName"]; } }
+        public string ScreenID { get { return info == null ? null : info["WallName"]; } }
         public string XNumber { get { return info["X"]; } }
         public string YNumber { get { return info["Y"]; } }
 

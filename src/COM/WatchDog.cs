@@ -40,8 +40,8 @@ namespace VWC.COM
             {
                 dsr = new DataSendReveiver();
             }
-            // Exceptions are swallowed and the loop starts over at once. Stop ends the loop at the
-            // next check with boot left false.
+            // Exceptions are swallowed and the loop starts over after a pause. Stop ends the loop
+            // at the next check with boot left false, and a later Run starts a new poll.
             while (!stop)
             {
                 try
@@ -69,11 +69,15 @@ namespace VWC.COM
                         // Waits once after each group, not after each wall.
                         Thread.Sleep(5000);
                     }
+                    // With no group the pause above never comes.
+                    if (si.GroupInfo.Count == 0)
+                        Thread.Sleep(5000);
                 }
                 catch
-                { }
+                { Thread.Sleep(5000); }
                     
             }
+            runing = false;
         }
     }
 }

@@ -45,7 +45,7 @@ namespace VWC.COM
         {
             // Clears the queue so a reload starts empty; actions queued but not yet run are
             // dropped.
-            CommandsTodo.Clear();
+            lock (CommandsTodo) CommandsTodo.Clear();
             // lstData must be loaded before the timer starts, because checkTask iterates it on
             // every tick.
             lstData = JsonHelper.getVals(DBHelper.doItWithTimer.GetList());
@@ -98,10 +98,12 @@ namespace VWC.COM
 
         private void doIt()
         {
+            List<string> lstDone = new List<string>();
             try
             {
-                List<string> lstDone = new List<string>();
-                foreach (string cmd in CommandsTodo)
+                List<string> lstTodo;
+                lock (CommandsTodo) lstTodo = CommandsTodo.ToList();
+                foreach (string cmd in lstTodo)
                 {
                     switch (cmd)
                     {
@@ -121,15 +123,18 @@ namespace VWC.COM
                     Console.WriteLine("done : {0}", cmd);
                     lstDone.Add(cmd);
                 }
-
-                // Only completed commands are removed, so if one throws, the rest of the list
-                // stays queued.
-                foreach (string cmd in lstDone)
-                    CommandsTodo.Remove(cmd);
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error:{0}", e.Message);
+            }
+            finally
+            {
+                // Only completed commands are removed, so if one throws, it and the rest of the
+                // list stay queued.
+                lock (CommandsTodo)
+                    foreach (string cmd in lstDone)
+                        CommandsTodo.Remove(cmd);
             }
         }
 
@@ -149,6 +154,7 @@ namespace VWC.COM
                 int minute = now.Minute - dt.Minute;
                 int sencond = now.Second - dt.Second;
 
+                lock (CommandsTodo)
                 switch ((int)i["loop"])
                 {
                     case 1: //每秒
@@ -158,16 +164,16 @@ namespace VWC.COM
                         if (sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 2: //每分
-                        if (minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 3: //每时
-                        if (hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 4: //每天
-                        if (day == 0 && hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 5: //每月
-                        if (month == 0 && day == 0 && hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (day == 0 && hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
                         break;
                 }
 
@@ -194,6 +200,7 @@ namespace VWC.COM
         
         private void showTodo()
         {
+            lock (CommandsTodo)
             foreach (string cmd in CommandsTodo)
             {
                 Console.WriteLine("todo : {0}", cmd);

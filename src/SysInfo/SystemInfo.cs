@@ -462,19 +462,20 @@ namespace VWC.SysInfo
 					msg = "<%=不能向未使用的串口发送命令>";
 					return false;
 				}
-				// The return values of these sends are ignored. true is returned even if a send
-				// fails, as long as nothing throws.
+				// The first send that fails ends the loop with false and its message.
 				foreach (COM.ScreenCOM com in COMs)
 				{
 					if (!string.IsNullOrEmpty(screenID))
 					{
-						if (screenID.Equals(com.ScreenID))
+						if (screenID.Equals(com.ScreenID) && !com.Send(cmd,firstAdress))
 						{
-							com.Send(cmd,firstAdress);
+							msg = com.msg;
+							return false;
 						}
-					} else
+					} else if (!com.Send(cmd, firstAdress))
 					{
-						com.Send(cmd, firstAdress);
+						msg = com.msg;
+						return false;
 					}
 				}
 			}

@@ -294,7 +294,7 @@ namespace VWC
                     else
                     {
                         msg = "错误的请求";
-                        msg = makeAck(bodyInfo.getVal("cmd"), "ng", msg);
+                        msg = makeAck(bodyInfo?.getVal("cmd"), "ng", msg);
                     }
                     responseData(h, code, msg);
                     return;
@@ -322,7 +322,8 @@ namespace VWC
                 {
                     code = HttpStatusCode.OK;
                     byte[] imgFile = getFileImg(Path.Combine(new[] { getPath(relativeFilePath,false) }));
-                    responseData(h, code, imgFile, "image/jpeg");
+                    string imgType = Path.GetExtension(relativeFilePath).Substring(1);
+                    responseData(h, code, imgFile, "image/" + (imgType == "jpg" ? "jpeg" : imgType == "ico" ? "x-icon" : imgType));
                 }
                 //CSS
                 else if (relativeFilePath.EndsWith(".css"))
@@ -658,7 +659,7 @@ namespace VWC
                                     break;
                                 case "screenaddrstop":
                                     #region screenaddrstop
-                                    bool h_b = this.addressSetAgent.Stop();
+                                    bool h_b = this.addressSetAgent != null && this.addressSetAgent.Stop();
                                     if (h_b)
                                     {
                                         System.Threading.Thread.Sleep(1000);
@@ -674,7 +675,7 @@ namespace VWC
                                     break;
                                 case "screenaddrnext":
                                     #region screenaddrnext
-                                    if (this.addressSetAgent.Next(bodyInfo.getVal("wallname")))
+                                    if (this.addressSetAgent != null && this.addressSetAgent.Next(bodyInfo.getVal("wallname")))
                                     {
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", this.addressSetAgent.msg);
@@ -688,7 +689,7 @@ namespace VWC
                                     break;
                                 case "screenaddrpre":
                                     #region screenaddrpre
-                                    if (this.addressSetAgent.Pre(bodyInfo.getVal("wallname")))
+                                    if (this.addressSetAgent != null && this.addressSetAgent.Pre(bodyInfo.getVal("wallname")))
                                     {
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", this.addressSetAgent.msg);
@@ -1213,7 +1214,8 @@ namespace VWC
                                     DateTime time_c = DateTime.Parse(bodyInfo.getVal("time"));
                                     if (DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), time_c))
                                     {
-                                        int seconds_c = int.Parse(bodyInfo.getVal("loop"));
+                                        int seconds_c;
+                                        int.TryParse(bodyInfo.getVal("loop"), out seconds_c);
                                         DBHelper.doItWithTimer.Del(bodyInfo.getVal("name"), time_c);
                                         code = HttpStatusCode.OK;
                                         msg = DBHelper.doItWithTimer.GetList();
@@ -1402,6 +1404,13 @@ namespace VWC
             catch (Exception ex)
             {
                 Console.WriteLine(string.Concat("Request error: ", ex));
+                try
+                {
+                    responseData((HttpListenerContext)listenerContext, HttpStatusCode.InternalServerError, makeAck(null, "ng", "<%=错误的请求>"));
+                }
+                catch
+                {
+                }
             }
         }
 
@@ -1438,11 +1447,13 @@ namespace VWC
 
         private byte[] getFileImg(string file)
         {
-            FileStream fi = new FileStream(file, FileMode.Open);
-            byte[] buf = new byte[fi.Length];
-            fi.Read(buf, 0, buf.Length);
-            fi.Close();
-            return buf;
+            using (FileStream fi = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                byte[] buf = new byte[fi.Length];
+                fi.Read(buf, 0, buf.Length);
+                fi.Close();
+                return buf;
+            }
         }
 
         private class Ack

@@ -29,6 +29,8 @@ public class PageTests
         foreach (dynamic item in browser.Json("cmd", "menulist")["Data"])
             Assert.Contains("forms(\"", browser.Send("GET", "pages/" + item["Url"], null));
         Assert.Contains("menu()", browser.Send("GET", "pages/test.html", null));
+        var missing = Assert.Throws<System.Net.WebException>(() => browser.Send("GET", "pages/none.html", null));
+        Assert.Equal(System.Net.HttpStatusCode.InternalServerError, ((System.Net.HttpWebResponse)missing.Response).StatusCode);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -220,5 +221,16 @@ public class ScreenTests
             Send("0", "cmmand", "W,SOURCE_Wall,05", "address", "1-1");
             Assert.True(wall.Device.Saw("FB-02-22-22-21-05-AE"));
         }
+    }
+
+    [Fact]
+    public void ScreenAddressEditsKeepToTheirPosition()
+    {
+        VWC.DBHelper.dbScreenAddr.AddOrEdit("{\"Name\":\"wallPos\",\"Data\":[{\"x\":1,\"y\":1,\"addrX\":1,\"addrY\":1},{\"x\":2,\"y\":1,\"addrX\":2,\"addrY\":1}]}");
+        VWC.DBHelper.dbScreenAddr.AddOrEdit("{\"Name\":\"wallPos\",\"Data\":[{\"x\":1,\"y\":1,\"addrX\":3,\"addrY\":3}]}");
+        VWC.DBHelper.dbScreenAddr.AddOrEdit("wallPos", 1, 2, 4, 4);
+        var list = VWC.DBHelper.dbScreenAddr.GetListObj("wallPos").OrderBy(a => a.Y).ThenBy(a => a.X);
+        Assert.Equal(new[] { 3, 2, 4 }, list.Select(a => a.addrX));
+        VWC.DBHelper.dbScreenAddr.Del("wallPos");
     }
 }

@@ -57,6 +57,8 @@ public class StorageTests
         Assert.Equal("/dev/null-port", w1["Port"]);
         Assert.Equal(19200, w1["Hz"]);
         Assert.Contains("w1 /dev/null-port", browser.Json("cmd", "systeminfo")["msg"]);
+        Assert.Contains("w2", Ids(browser.Json("cmd", "addwallconfig", "wallname", "w2", "com", "/dev/null-port", "hz", "9600")["Data"], "WallName"));
+        Assert.DoesNotContain("w2", Ids(browser.Json("cmd", "delwallconfig", "wallname", "w2", "com", "", "hz", "9600")["Data"], "WallName"));
 
         Assert.Contains("g1", Ids(browser.Json("cmd", "addwallgroup", "wallname", "g1", "walls", "w1@")["Data"], "WallName"));
         var groups = browser.Json("cmd", "editwallgroup", "wallname", "g1", "walls", "w1@w2@")["Data"];

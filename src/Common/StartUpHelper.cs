@@ -29,6 +29,7 @@ namespace VWC.Common
                 else
                     rk2.DeleteValue("VWC", false);
 
+                rk2.Close();
                 rk.Close();
                 Console.WriteLine("RegStartRun:{0}", "OK");
             }

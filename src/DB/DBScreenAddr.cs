@@ -136,7 +136,7 @@ namespace VWC.DB
             };
             foreach (var item in AddrConfigs)
             {
-                if (name.Equals(item.WallName))
+                if (name.Equals(item.WallName) && item.X == x && item.Y == y)
                 {
                     adr = item;
                     adr.X = x;
@@ -170,7 +170,7 @@ namespace VWC.DB
                 var adrObjSet = query.Execute<AddrConfig>().ToList();
                 foreach (var item in adrObjSet)
                 {
-                    if (name.Equals(item.WallName))
+                    if (name.Equals(item.WallName) && item.X == x && item.Y == y)
                     {
                         adr = item;
                         adr.X = x;

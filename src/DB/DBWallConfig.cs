@@ -36,11 +36,11 @@ namespace VWC.DB
 
             }
             /// <summary>
-            /// wallId is accepted but never stored, and Type stays null, so records made here match
-            /// none of the Type-filtered queries.
+            /// A wall screen (Type "0") with its port; wallId has no field and is not stored.
             /// </summary>
             public WallConfig(string wallId, string wallName, string port, int hz)
             {              
+                Type = "0";
                 WallName = wallName;
                 Port = port;
                 Hz = hz;

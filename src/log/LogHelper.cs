@@ -20,7 +20,9 @@ namespace VWC.log
         {
             try
             {
-                base.WriteLine(format, arg);
+                // base.WriteLine would format and call the WriteLine(string) below, which appends
+                // the line a second time.
+                base.Write(format, arg);
                 // Invoke runs the append on the UI thread, so logging works from background
                 // threads.
                 dispatcher.Invoke(new Action(() =>

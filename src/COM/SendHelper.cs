@@ -36,11 +36,6 @@ namespace VWC.COM
         /// </summary>
         public bool Send(string cmd, string wgn, string wn, string sn, int selectType, bool wait = false, bool forceAll = false)
         {
-            if (sc == null)
-            {
-                msg = "<%=不能向未使用的串口发送命令>";
-                return false;
-            }
             if (sc != null)
             {
                 // An address of the form "r-c;r-c" selects a block; anything with fewer than two
@@ -96,6 +91,11 @@ namespace VWC.COM
                         System.Threading.Thread.Sleep(10);
                     }
                 }
+            }
+            else
+            {
+                msg = "<%=不能向未使用的串口发送命令>";
+                return false;
             }
             return true;
         }

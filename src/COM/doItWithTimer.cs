@@ -148,7 +148,6 @@ namespace VWC.COM
                 DateTime dt = i["time"];
 
                 // Each field is compared on its own, so only the fields a rule checks must match.
-                int month = now.Month - dt.Month;
                 int day = now.Day - dt.Day;
                 int hour = now.Hour - dt.Hour;
                 int minute = now.Minute - dt.Minute;

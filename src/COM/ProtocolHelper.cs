@@ -27,7 +27,7 @@ namespace VWC.COM
         public string GetList()
         {
             System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            VWC.DB.VWC.DB.Team team = new VWC.DB.VWC.DB.Team();
+            VWC.DB.Team team = new VWC.DB.Team();
             team.Name = "protocol";
             team.state = "ok";
             team.cmd = "protocollist";

@@ -7,8 +7,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     /// <summary>
     /// 预案：编号、名称、说明；预案的屏幕数据保存在 DBWallData
     /// </summary>

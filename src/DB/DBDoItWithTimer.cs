@@ -8,8 +8,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     /// <summary>
     /// 定时任务：Type 0 开机，1 关机，2 预案（ActionName 为 "预案编号-名称"）；
     /// loop 1 每秒，2 每分，3 每时，4 每天，5 每月

@@ -7,7 +7,6 @@ namespace VWC.DB
     using NDatabase;
     using NDatabase.Api;
     using NDatabase.Api.Query;
-    using Team = global::VWC.DB.VWC.DB.Team;
 
     public class DBMatrix : DBBase
     {

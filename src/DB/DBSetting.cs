@@ -7,8 +7,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     /// <summary>
     /// 分组的设置项：7 屏幕协议，11 回读状态(key3)，system 定时任务开关
     /// </summary>

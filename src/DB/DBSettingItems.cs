@@ -5,8 +5,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     /// <summary>
     /// 每个设置组可以设置的项及其名称
     /// </summary>

@@ -5,8 +5,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     /// <summary>
     /// 各用户组可见的菜单
     /// </summary>

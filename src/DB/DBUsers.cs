@@ -6,8 +6,6 @@ using NDatabase.Api.Query;
 
 namespace VWC.DB
 {
-    using Team = global::VWC.DB.VWC.DB.Team;
-
     public class DBUsers : DBBase
     {
         public override string getDBFile()

@@ -4,7 +4,6 @@ using NDatabase.Api.Query;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VWC.DB.VWC.DB;
 
 namespace VWC.DB
 {
@@ -115,7 +114,7 @@ namespace VWC.DB
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer =
         new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            global::VWC.DB.VWC.DB.Team team = new global::VWC.DB.VWC.DB.Team() { Name = "config" };
+            Team team = new Team() { Name = "config" };
             using (var odb = OdbFactory.Open(dbFileWithPath))
             {
                 IQuery query = odb.Query<WallConfig>();
@@ -140,7 +139,7 @@ namespace VWC.DB
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer =
       new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            global::VWC.DB.VWC.DB.Team team = new global::VWC.DB.VWC.DB.Team() { Name = "GetWallList",cmd= "wallsettinglist" };
+            Team team = new Team() { Name = "GetWallList",cmd= "wallsettinglist" };
             using (var odb = OdbFactory.Open(dbFileWithPath))
             {
                 IQuery query = odb.Query<WallConfig>();
@@ -477,7 +476,7 @@ namespace VWC.DB
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer =
         new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            global::VWC.DB.VWC.DB.Team team = new global::VWC.DB.VWC.DB.Team() { Name = "config", cmd = "wallgrouplist" };
+            Team team = new Team() { Name = "config", cmd = "wallgrouplist" };
             using (var odb = OdbFactory.Open(dbFileWithPath))
             {
                 IQuery query = odb.Query<WallConfig>();

@@ -1,4 +1,4 @@
-namespace VWC.DB.VWC.DB
+namespace VWC.DB
 {
     /// <summary>
     /// 页面请求的应答：Data 为列表或数组

@@ -52,7 +52,7 @@ namespace VWC.Matrix
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer =
         new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            var team = new VWC.DB.VWC.DB.Team() { Name = "matrix", state = "ok",cmd="matrixlist" };
+            var team = new VWC.DB.Team() { Name = "matrix", state = "ok",cmd="matrixlist" };
             team.Data  = matrixs.Keys.ToArray();
      
 
@@ -71,7 +71,7 @@ namespace VWC.Matrix
             System.Web.Script.Serialization.JavaScriptSerializer oSerializer =
         new System.Web.Script.Serialization.JavaScriptSerializer();
 
-            var team = new VWC.DB.VWC.DB.Team() { Name = "matrix", state = "ok", cmd = "matrixfactorylist" };
+            var team = new VWC.DB.Team() { Name = "matrix", state = "ok", cmd = "matrixfactorylist" };
             team.Data = matrixs.Keys.ToArray();
 
 

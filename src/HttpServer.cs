@@ -22,9 +22,6 @@ namespace VWC
         private VWC.COM.DataSendReveiver dsr;
         private VWC.COM.PlaneHelper planeHelper;
 
-        private System.EventHandler bj;
-        private System.EventHandler bk;
-
         public class TimerStateChangedEventArgs : System.EventArgs
         {
             public string state
@@ -34,69 +31,9 @@ namespace VWC
             }
         }
 
-        public event System.EventHandler OnTimerStateChanged
-        {
-            add
-            {
-                System.EventHandler eventHandler = this.bj;
-                System.EventHandler eventHandler2;
+        public event System.EventHandler OnTimerStateChanged;
 
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    System.EventHandler value2 = (System.EventHandler)System.Delegate.Combine(eventHandler2, value);
-
-                    eventHandler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.bj, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            remove
-            {
-                System.EventHandler eventHandler = this.bj;
-                System.EventHandler eventHandler2;
-
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    System.EventHandler value2 = (System.EventHandler)System.Delegate.Remove(eventHandler2, value);
-
-                    eventHandler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.bj, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
-
-        public event System.EventHandler OnError
-        {
-            add
-            {
-                System.EventHandler eventHandler = this.bk;
-                System.EventHandler eventHandler2;
-
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    System.EventHandler value2 = (System.EventHandler)System.Delegate.Combine(eventHandler2, value);
-
-                    eventHandler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.bk, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-            remove
-            {
-                System.EventHandler eventHandler = this.bk;
-                System.EventHandler eventHandler2;
-
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    System.EventHandler value2 = (System.EventHandler)System.Delegate.Remove(eventHandler2, value);
-
-                    eventHandler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.bk, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
-            }
-        }
+        public event System.EventHandler OnError;
 
 
         static private String getProtocol()
@@ -1162,7 +1099,7 @@ namespace VWC
                                     if (!string.IsNullOrEmpty(timerState))
                                     {
                                         DBHelper.dbSetting.Edit("system", "doittimerstate", timerState);
-                                        this.bj(this, new HttpServer.TimerStateChangedEventArgs
+                                        this.OnTimerStateChanged(this, new HttpServer.TimerStateChangedEventArgs
                                         {
                                             state = timerState
                                         });

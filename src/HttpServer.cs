@@ -109,7 +109,7 @@ namespace VWC
             if (LoginIdleTime > 0)
             {
                 timerLoginIdle.Elapsed += new ElapsedEventHandler(timerLoginIdle_Elapsed);
-                timerLoginIdle.Interval = int.Parse(DBHelper.iniHelper.GetVal("timerLoginIdle").ToString()) * 60000;
+                timerLoginIdle.Interval = LoginIdleTime * 60000;
             }
             running = true;
             listener.Start();
@@ -193,10 +193,10 @@ namespace VWC
                     setLang(h, "zh");
                 }
                 //从请求的cookie中加载语言版本
-                Cookie cookie2 = request.Cookies["lang"];
-                if ((cookie2 != null) && (!(string.IsNullOrEmpty(cookie2.Value))))
+                Cookie langCookie = request.Cookies["lang"];
+                if ((langCookie != null) && (!(string.IsNullOrEmpty(langCookie.Value))))
                 {
-                    DBHelper.languageHelper.lang = cookie2.Value;
+                    DBHelper.languageHelper.lang = langCookie.Value;
                 }
                 #endregion
                 #region 检查请求是否有效
@@ -239,8 +239,8 @@ namespace VWC
                 #endregion
                 #region  检查登录是否超时并延时时间
                 //检查登录是否超时
-                Cookie cookie3 = h.Request.Cookies["cookieid"];
-                if ((cookie3 != null) && CurrentUser.HaveLogin && cookie3.Value.Equals(CurrentUser.CookieId)
+                Cookie idCookie = h.Request.Cookies["cookieid"];
+                if ((idCookie != null) && CurrentUser.HaveLogin && idCookie.Value.Equals(CurrentUser.CookieId)
                     && (bodyInfo != null)
                     && (!bodyInfo.getVal("cmd").Equals("idel")))
                 {
@@ -258,7 +258,7 @@ namespace VWC
                     )
                 {
                     code = HttpStatusCode.OK;
-                    byte[] imgFile = getFileImg(Path.Combine(new[] { getPath(relativeFilePath,false) }));
+                    byte[] imgFile = getFileImg(getPath(relativeFilePath,false));
                     string imgType = Path.GetExtension(relativeFilePath).Substring(1);
                     responseData(h, code, imgFile, "image/" + (imgType == "jpg" ? "jpeg" : imgType == "ico" ? "x-icon" : imgType));
                 }
@@ -350,13 +350,13 @@ namespace VWC
                                 case "menulist":
                                     #region menulist
                                     code = HttpStatusCode.OK;
-                                    bool mobileVal2 = false;
-                                    string mobileVal1 = getCookieVal(request, "mobile");
-                                    if (!string.IsNullOrEmpty(mobileVal1))
+                                    bool mobile = false;
+                                    string mobileVal = getCookieVal(request, "mobile");
+                                    if (!string.IsNullOrEmpty(mobileVal))
                                     {
-                                        mobileVal2 = bool.Parse(mobileVal1);
+                                        mobile = bool.Parse(mobileVal);
                                     }
-                                    msg = DBHelper.MenuList(CurrentUser.User.Group,mobileVal2);
+                                    msg = DBHelper.MenuList(CurrentUser.User.Group,mobile);
                                     msg = msg.Replace(@"\u003c", "<");
                                     msg = msg.Replace(@"\u003e", ">");
                                     #endregion
@@ -580,8 +580,8 @@ namespace VWC
                                         this.addressSetAgent = new AddressSetAgent();
                                     }
                                     this.addressSetAgent.SetScreenCOM(this.si.findSCOM(bodyInfo.getVal("wallname")));
-                                    bool h_a = this.addressSetAgent.Start(bodyInfo.getVal("wallname"), haveReadBackStatus);
-                                    if (h_a)
+                                    bool started = this.addressSetAgent.Start(bodyInfo.getVal("wallname"), haveReadBackStatus);
+                                    if (started)
                                     {
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", this.addressSetAgent.msg);
@@ -596,8 +596,8 @@ namespace VWC
                                     break;
                                 case "screenaddrstop":
                                     #region screenaddrstop
-                                    bool h_b = this.addressSetAgent != null && this.addressSetAgent.Stop();
-                                    if (h_b)
+                                    bool stopped = this.addressSetAgent != null && this.addressSetAgent.Stop();
+                                    if (stopped)
                                     {
                                         System.Threading.Thread.Sleep(1000);
                                         code = HttpStatusCode.OK;
@@ -751,7 +751,7 @@ namespace VWC
                                     break;
                                 case "setting":
                                     #region setting
-                                    for (int n = 1; n <= int.Parse(bodyInfo.getVal("leng").ToString()); n++)
+                                    for (int n = 1; n <= int.Parse(bodyInfo.getVal("leng")); n++)
                                     {
                                         string key = "key" + n.ToString();
                                         string group = bodyInfo.getVal("group");
@@ -923,19 +923,19 @@ namespace VWC
                                     }
                                     this.dsr.SetScreenCOM(this.si.findSCOM(getscreendataWallName));
                                     string[] vals = this.dsr.getVals(bodyInfo.getVal("command"));
-                                    bool h_g = (vals != null);
-                                    if (h_g)
+                                    bool haveVals = (vals != null);
+                                    if (haveVals)
                                     {
                                         foreach (string val in vals)
                                         {
                                             if (string.IsNullOrEmpty(val))
                                             {
-                                                h_g = false;
+                                                haveVals = false;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (h_g)
+                                    if (haveVals)
                                     {
                                         code = HttpStatusCode.OK;
                                         StringBuilder sb = new StringBuilder();
@@ -965,10 +965,10 @@ namespace VWC
                                         this.dragHelper = new DragHelper();
                                     }
                                     this.dragHelper.SetScreenCOM(this.si.findSCOM(dragWallName));
-                                    bool h_h = this.dragHelper.DragIt(bodyInfo.getVal("left"), bodyInfo.getVal("width"),
+                                    bool dragged = this.dragHelper.DragIt(bodyInfo.getVal("left"), bodyInfo.getVal("width"),
                                             bodyInfo.getVal("top"), bodyInfo.getVal("height"), bodyInfo.getVal("addressFrmTo"),
                                             haveReadBackStatus, bodyInfo.getVal("type"));
-                                    if (h_h)
+                                    if (dragged)
                                     {
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", "OK");
@@ -993,8 +993,8 @@ namespace VWC
                                     }
                                     this.dragHelper.SetScreenCOM(this.si.findSCOM(dragInitWallName));
                                     String sizeAndLocation;
-                                    bool h_i = this.dragHelper.GetSizeAndLocation(out sizeAndLocation);
-                                    if (h_i)
+                                    bool haveSize = this.dragHelper.GetSizeAndLocation(out sizeAndLocation);
+                                    if (haveSize)
                                     {  
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", sizeAndLocation);
@@ -1025,7 +1025,7 @@ namespace VWC
                                         siCOMWallName,
                                         h.Request.Cookies["screenName"],
                                         h.Request.Cookies["selectType"]);
-                                    bool h_ccd = false;
+                                    bool sent = false;
                                     if (string.IsNullOrEmpty(address))
                                     {
                                         int selectType1 = int.Parse(h.Request.Cookies["selectType"].Value);
@@ -1052,35 +1052,35 @@ namespace VWC
                                         if (string.IsNullOrEmpty(addressFrmTo) || selectType1 == 2)
                                         {
                                             
-                                            h_ccd = this.si.COMsSend(cmmand,
+                                            sent = this.si.COMsSend(cmmand,
                                                 siCOMWallGroupName,
                                                 siCOMWallName,
                                                 getCookieVal(request.Cookies, "screenName"), selectType1);
                                         }
                                         else
                                         {
-                                            h_ccd = this.si.COMsSend(cmmand, siCOMWallGroupName, siCOMWallName, addressFrmTo, 200);
+                                            sent = this.si.COMsSend(cmmand, siCOMWallGroupName, siCOMWallName, addressFrmTo, 200);
                                         }
                                     }
                                     else
                                     {
                                         if (address.Split(new char[] { ';' }).Length > 1)
                                         {
-                                            h_ccd = this.si.COMsSend(bodyInfo.getVal("cmmand")
+                                            sent = this.si.COMsSend(bodyInfo.getVal("cmmand")
                                             , siCOMWallGroupName
                                             , siCOMWallName
                                             , address,100);
                                         }
                                         else
                                         {
-                                            h_ccd = this.si.COMsSend(bodyInfo.getVal("cmmand")
+                                            sent = this.si.COMsSend(bodyInfo.getVal("cmmand")
                                             , siCOMWallGroupName
                                             , siCOMWallName
                                             , address, 0);
                                         }
                                         
                                     }
-                                    if (h_ccd)
+                                    if (sent)
                                     {
                                         code = HttpStatusCode.OK;
                                         msg = makeAck(bodyInfo.getVal("cmd"), "ok", "OK");
@@ -1114,11 +1114,11 @@ namespace VWC
                                     break;
                                 case "adddoitwithtimer":
                                     #region adddoitwithtimer
-                                    DateTime time_a = DateTime.Parse(bodyInfo.getVal("time"));
-                                    if (!DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), time_a))
+                                    DateTime addTime = DateTime.Parse(bodyInfo.getVal("time"));
+                                    if (!DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), addTime))
                                     {
-                                        int seconds_a = int.Parse(bodyInfo.getVal("loop"));
-                                        DBHelper.doItWithTimer.Add(bodyInfo.getVal("type"), bodyInfo.getVal("name"), time_a, seconds_a, false);
+                                        int addLoop = int.Parse(bodyInfo.getVal("loop"));
+                                        DBHelper.doItWithTimer.Add(bodyInfo.getVal("type"), bodyInfo.getVal("name"), addTime, addLoop, false);
                                         code = HttpStatusCode.OK;
                                         msg = DBHelper.doItWithTimer.GetList();
                                     }
@@ -1131,11 +1131,11 @@ namespace VWC
                                     break;
                                 case "editdoitwithtimer":
                                     #region editdoitwithtimer
-                                    DateTime time_b = DateTime.Parse(bodyInfo.getVal("time"));
-                                    if (DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), time_b))
+                                    DateTime editTime = DateTime.Parse(bodyInfo.getVal("time"));
+                                    if (DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), editTime))
                                     {
-                                        int seconds_b = int.Parse(bodyInfo.getVal("loop"));
-                                        DBHelper.doItWithTimer.Edit(bodyInfo.getVal("type"), bodyInfo.getVal("name"), time_b, seconds_b, false);
+                                        int editLoop = int.Parse(bodyInfo.getVal("loop"));
+                                        DBHelper.doItWithTimer.Edit(bodyInfo.getVal("type"), bodyInfo.getVal("name"), editTime, editLoop, false);
                                         code = HttpStatusCode.OK;
                                         msg = DBHelper.doItWithTimer.GetList();
                                     }
@@ -1148,12 +1148,10 @@ namespace VWC
                                     break;
                                 case "deldoitwithtimer":
                                     #region deldoitwithtimer
-                                    DateTime time_c = DateTime.Parse(bodyInfo.getVal("time"));
-                                    if (DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), time_c))
+                                    DateTime delTime = DateTime.Parse(bodyInfo.getVal("time"));
+                                    if (DBHelper.doItWithTimer.Exist(bodyInfo.getVal("name"), delTime))
                                     {
-                                        int seconds_c;
-                                        int.TryParse(bodyInfo.getVal("loop"), out seconds_c);
-                                        DBHelper.doItWithTimer.Del(bodyInfo.getVal("name"), time_c);
+                                        DBHelper.doItWithTimer.Del(bodyInfo.getVal("name"), delTime);
                                         code = HttpStatusCode.OK;
                                         msg = DBHelper.doItWithTimer.GetList();
                                     }
@@ -1340,7 +1338,7 @@ namespace VWC
             }
             catch (Exception ex)
             {
-                Console.WriteLine(string.Concat("Request error: ", ex));
+                Console.WriteLine("Request error: " + ex);
                 try
                 {
                     responseData((HttpListenerContext)listenerContext, HttpStatusCode.InternalServerError, makeAck(null, "ng", "<%=错误的请求>"));

@@ -49,7 +49,7 @@ namespace VWC.COM
             // every address 11 to FF is assumed, 225 entries.
             if (haveReadBackStatus)
             {
-                bool rst = Send(GETACTIVED, null, wallName, null,1, true,true);
+                Send(GETACTIVED, null, wallName, null,1, true,true);
                 // The fixed two-second pause gives every screen time to reply before the list is
                 // used.
                 System.Threading.Thread.Sleep(2000);

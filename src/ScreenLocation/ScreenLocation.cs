@@ -254,7 +254,7 @@ namespace VWC.ScreenLocation
 		{
 			// The left pixel is rounded before it becomes a percent, so small windows can lose up
 			// to one percent.
-			double val= this.getInt(((double)lr) * (this.Width - this.GetWidth(lr, wr)) / 100);
+			double val= this.getInt(lr * (this.Width - this.GetWidth(lr, wr)) / 100);
 			val /= this.Width;
 			return this.getInt(val * 100);
 		}
@@ -266,7 +266,7 @@ namespace VWC.ScreenLocation
 		}
 		public int GetTopPercent(double tr, double hr)
 		{
-			double val = this.getInt(((double)tr) * (this.Height - this.GetHeight(tr, hr)) / 100);
+			double val = this.getInt(tr * (this.Height - this.GetHeight(tr, hr)) / 100);
 			val /= this.Height;
 			return this.getInt(val * 100);
 		}

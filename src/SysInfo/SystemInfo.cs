@@ -290,7 +290,7 @@ namespace VWC.SysInfo
 						com = findSCOM(wn);
 						if (com != null)
 						{
-							if (!com.Send(cmd,(string)null))
+							if (!com.Send(cmd,null))
 							{
 								msg = com.msg;
 								return false;
@@ -320,7 +320,7 @@ namespace VWC.SysInfo
 							foreach (string gn in GroupInfo[wgn])
 							{
 								com = findSCOM(gn);
-                                if (com != null && !com.Send(cmd, (string)null))
+                                if (com != null && !com.Send(cmd, null))
                                 {
                                     msg = com.msg;
                                     return false;
@@ -335,7 +335,7 @@ namespace VWC.SysInfo
 							foreach (string vgn in GroupInfo[kgn])
 							{
 								com = findSCOM(vgn);
-                                if (com != null && !com.Send(cmd, (string)null,true))
+                                if (com != null && !com.Send(cmd, null,true))
                                 {
                                     msg = com.msg;
                                     return false;

@@ -24,7 +24,7 @@ namespace VWC.DB
             tr.Data = new List<HostConfig>();
             tr.state = "ok";
             // The stored port is reported next to the machine's first IPv4 address.
-            HostConfig hc = new HostConfig(GetClientIP(), DBHelper.iniHelper.GetVal("port").ToString());
+            HostConfig hc = new HostConfig(GetHostIP(), DBHelper.iniHelper.GetVal("port").ToString());
             tr.Data.Add(hc);
 
             return js.Serialize(tr);
@@ -39,7 +39,7 @@ namespace VWC.DB
             return true;
         }
 
-        public static string GetClientIP()
+        public static string GetHostIP()
         {
             string hostname = Dns.GetHostName();
             System.Net.IPHostEntry localhost = Dns.GetHostEntry(hostname);

@@ -6,18 +6,18 @@ namespace VWC.COM
     public static class IdelHelper
     {
         /// <summary>
-        /// Blocks until more than waitSeconds milliseconds have passed since now, polling in tenths
-        /// of that span. Below 10 the sleep is 0, which only yields the thread.
+        /// Blocks until more than waitMilliseconds have passed since the given time, polling in
+        /// tenths of that span. Below 10 the sleep is 0, which only yields the thread.
         /// </summary>
-        public static void WaitTo(DateTime now, int waitSeconds)
+        public static void WaitTo(DateTime since, int waitMilliseconds)
         {
             while (true)
             {
-                if ((DateTime.Now - now).TotalMilliseconds > waitSeconds)
+                if ((DateTime.Now - since).TotalMilliseconds > waitMilliseconds)
                 {
                     return;
                 }
-                System.Threading.Thread.Sleep(waitSeconds / 10);
+                System.Threading.Thread.Sleep(waitMilliseconds / 10);
             }
         }
     }

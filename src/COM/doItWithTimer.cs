@@ -23,7 +23,7 @@ namespace VWC.COM
         /// Width in seconds of the match window; it must cover the 2000 ms timer interval, or a
         /// task whose second falls between two ticks is skipped.
         /// </summary>
-        private int second = 2;
+        private int matchSeconds = 2;
 
         public DoItWithTimer()
         {
@@ -73,8 +73,8 @@ namespace VWC.COM
         public void Run()
         {
             getCmds();
-            // Keep this interval in step with the field second, which sizes the window each tick
-            // tests.
+            // Keep this interval in step with the field matchSeconds, which sizes the window each
+            // tick tests.
             tmTask.Interval = 2000;
             tmTask.Start();
         }
@@ -151,7 +151,7 @@ namespace VWC.COM
                 int day = now.Day - dt.Day;
                 int hour = now.Hour - dt.Hour;
                 int minute = now.Minute - dt.Minute;
-                int sencond = now.Second - dt.Second;
+                int second = now.Second - dt.Second;
 
                 lock (CommandsTodo)
                 switch ((int)i["loop"])
@@ -160,19 +160,19 @@ namespace VWC.COM
                         // The difference is in 0..1 only in the first two seconds after the stored
                         // second; with a stored second of 30, ticks at 30 or 31 match and one at
                         // 32 does not.
-                        if (sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (second >= 0 && second < matchSeconds) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 2: //每分
-                        if (sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (second >= 0 && second < matchSeconds) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 3: //每时
-                        if (minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (minute == 0 && second >= 0 && second < matchSeconds) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 4: //每天
-                        if (hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (hour == 0 && minute == 0 && second >= 0 && second < matchSeconds) CommandsTodo.Add(i["ActionName"]);
                         break;
                     case 5: //每月
-                        if (day == 0 && hour == 0 && minute == 0 && sencond >= 0 && sencond < second) CommandsTodo.Add(i["ActionName"]);
+                        if (day == 0 && hour == 0 && minute == 0 && second >= 0 && second < matchSeconds) CommandsTodo.Add(i["ActionName"]);
                         break;
                 }
 

@@ -223,8 +223,6 @@ namespace VWC
                     //GET 请求
                     if (h.Request.HttpMethod.Equals("GET"))
                     {
-
-                        sb = new StringBuilder("");
                         sb.Append("<head><meta charset=\"utf-8\"/><script type=\"text/javascript\">alert(\"<%=错误的请求>\");window.top.location = '/';</script>");
                         msg = sb.ToString();
                     }
